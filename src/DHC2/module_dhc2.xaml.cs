@@ -526,6 +526,10 @@ namespace DHC2
                                     Rxp530Radio.IsChecked = true;
                                     WxCheckBox.IsChecked = true;
                                     break;
+                                case "single_wx":
+                                    SingleWxRadio.IsChecked = true;
+                                    WxCheckBox.IsChecked = true;
+                                    break;
                                 // Also catches the empty value written for the single panel
                                 // without radar, and any unrecognised name.
                                 default:
@@ -913,16 +917,15 @@ namespace DHC2
                         wherepath = 0;
                         var path2 = Path.Combine(path, aircraft);
                         var file = path2 + @"Aircraft.cfg";
-                        // If a variant's Aircraft.cfg does not exist, this throws. The outer catch
-                        // then skips all remaining variants of this install and moves on to the
-                        // next simulator path.
-                        var lines = File.ReadAllLines(file);
-                        // The backup is taken from the unmodified lines before any key is
-                        // rewritten. It is overwritten on every save, so it always holds the
-                        // contents from just before the most recent save.
-                        File.WriteAllLines(path2 + @"Aircraft_backup.cfg", lines);
+                        // A variant folder that is not installed is skipped, and the remaining
+                        // variants of this install are still patched.
                         if (Directory.Exists(path2))
                         {
+                            var lines = File.ReadAllLines(file);
+                            // The backup is taken from the unmodified lines before any key is
+                            // rewritten. It is overwritten on every save, so it always holds the
+                            // contents from just before the most recent save.
+                            File.WriteAllLines(path2 + @"Aircraft_backup.cfg", lines);
                             foreach (var chrLine in lines)
                             {
                                 // Only lines with exactly one '=' count as key lines. Section

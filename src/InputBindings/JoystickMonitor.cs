@@ -166,18 +166,8 @@ namespace InputBindings {
 			name = name.Replace( "VK_ADD", "add" );
 			name = name.Replace( "VK_SUBTRACT", "subtract" );
 			name = name.Replace( "VK_DIVIDE", "divide" );
-			// The numpad tokens become Num_x here and are then rewritten by the Num_x rules below.
-			// The order of these two groups decides the final text.
-			name = name.Replace( "VK_NUMPAD0", "Num_0" );
-			name = name.Replace( "VK_NUMPAD1", "Num_1" );
-			name = name.Replace( "VK_NUMPAD2", "Num_2" );
-			name = name.Replace( "VK_NUMPAD3", "Num_3" );
-			name = name.Replace( "VK_NUMPAD4", "Num_4" );
-			name = name.Replace( "VK_NUMPAD5", "Num_5" );
-			name = name.Replace( "VK_NUMPAD6", "Num_6" );
-			name = name.Replace( "VK_NUMPAD7", "Num_7" );
-			name = name.Replace( "VK_NUMPAD8", "Num_8" );
-			name = name.Replace( "VK_NUMPAD9", "Num_9" );
+			// The Num_x rules run before the VK_NUMPADx ones, so a number-pad key stays Num_x and
+			// is never shown with the text of the navigation key that Num_x names.
 			name = name.Replace( "Num_7", "home" );
 			name = name.Replace( "Num_1", "end" );
 			name = name.Replace( "Num_9", "pageup" );
@@ -188,6 +178,16 @@ namespace InputBindings {
 			name = name.Replace( "Num_2", "downarrow" );
 			name = name.Replace( "Num_4", "leftarrow" );
 			name = name.Replace( "Num_6", "rightarrow" );
+			name = name.Replace( "VK_NUMPAD0", "Num_0" );
+			name = name.Replace( "VK_NUMPAD1", "Num_1" );
+			name = name.Replace( "VK_NUMPAD2", "Num_2" );
+			name = name.Replace( "VK_NUMPAD3", "Num_3" );
+			name = name.Replace( "VK_NUMPAD4", "Num_4" );
+			name = name.Replace( "VK_NUMPAD5", "Num_5" );
+			name = name.Replace( "VK_NUMPAD6", "Num_6" );
+			name = name.Replace( "VK_NUMPAD7", "Num_7" );
+			name = name.Replace( "VK_NUMPAD8", "Num_8" );
+			name = name.Replace( "VK_NUMPAD9", "Num_9" );
 			return name;
 		}
 		
@@ -336,6 +336,7 @@ namespace InputBindings {
 							if ( Devices[ deviceIndex ].Povs.ContainsKey( povIndex ) ) {
 								Devices[ deviceIndex ].Povs[ povIndex ].SetValue( state.PointOfViewControllers[ povIndex ] );
 							}
+						}
 							foreach (KeyValuePair<string,AxisState> axis in Devices[ deviceIndex ].Axes) {
 								int value = 0;
 								switch ( axis.Key ) {
@@ -383,7 +384,6 @@ namespace InputBindings {
 								}
 								axis.Value.SetValue( value );
 							}
-						}
 					}
 					catch {
 					}

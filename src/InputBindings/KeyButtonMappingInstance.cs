@@ -62,8 +62,8 @@ namespace InputBindings {
 					string[] keyNames = binding.Substring(4).Split(new char[]{ '+' });
 					int count = keyNames.Length;
 					for (int i = 0; i < count; i++) {
-						if ( JoystickInput.KeysByName.ContainsKey( keyNames[ i]) ) {
-							AddKey( JoystickInput.KeysByName[ keyNames[ i]] );
+						if ( JoystickMonitor.KeyByName.ContainsKey( keyNames[ i]) ) {
+							AddKey( JoystickMonitor.KeyByName[ keyNames[ i]] );
 						}
 					}
 					return;
@@ -190,7 +190,7 @@ namespace InputBindings {
 				if ( result != "" ) {
 					result += "+";
 				}
-				result += JoystickInput.KeyNames[ entry.Key ];
+				result += JoystickMonitor.KeyNames[ entry.Key ];
 			}
 			return result;
 		}
@@ -199,11 +199,11 @@ namespace InputBindings {
 			if ( mappingType != MappingType.Keyboard ) {
 				return "";
 			}
-			return JoystickInput.ToDisplayName( GetKeyString() );
+			return JoystickMonitor.ToDisplayName( GetKeyString() );
 		}
 		
 		public bool AddKey( Key key) {
-			if ( JoystickInput.KeyNames.ContainsKey( key ) && CanAddKey() && !keys.ContainsKey( key ) ) {
+			if ( JoystickMonitor.KeyNames.ContainsKey( key ) && CanAddKey() && !keys.ContainsKey( key ) ) {
 				keys[ key] = true;
 				mappingType = MappingType.Keyboard;
 				return true;
