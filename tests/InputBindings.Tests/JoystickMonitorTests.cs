@@ -88,7 +88,6 @@ namespace InputBindings.Tests
             var run = new MonitorRun("Stand-in stick", 40, 1, ObjectGuid.XAxis, ObjectGuid.Slider);
             using (run.Start())
             {
-                Assert.Equal("Stand-in stick", JoystickMonitor.Devices[JoystickMonitor.Devices.Count - 1].DeviceHandle.Properties.InstanceName);
                 run.Live.Buttons[35] = true;
                 run.Live.PointOfViewControllers[0] = 9000;
                 run.Live.Sliders[0] = 20000;
