@@ -92,7 +92,7 @@ namespace InputBindings
                         // and NeedsMapping() reports true.
                         Guid.TryParse(info[2], out guid);
 
-                        int.TryParse(info[3], out newButton);
+                        if (!int.TryParse(info[3], out newButton)) { newButton = -1; }
 
                         buttonText = info[0].Replace("VK_COMMA", ",");
                         buttontext2 = info[1].Replace("VK_COMMA", ",");
@@ -121,7 +121,7 @@ namespace InputBindings
                     {
                         Guid.TryParse(info[2], out guid);
 
-                        int.TryParse(info[3], out newPOV);
+                        if (!int.TryParse(info[3], out newPOV)) { newPOV = -1; }
 
                         buttonText = info[0].Replace("VK_COMMA", ",");
                         pOVText = info[1].Replace("VK_COMMA", ",");

@@ -281,8 +281,9 @@ namespace InputBindings {
 				// The device must be acquired before GetCurrentState can return data.
 				device.DeviceHandle.Acquire();
 				JoystickState initialState = device.DeviceHandle.GetCurrentState();
+				int buttonSlot = 0;
+				int povSlot = 0;
 				foreach (DeviceObjectInstance deviceObject in device.DeviceHandle.GetObjects()) {
-					int buttonSlot = 0;
 					if ( deviceObject.ObjectType == ObjectGuid.Button ) {
 						ButtonState button = new ButtonState();
 						button.ButtonName = deviceObject.Name;
@@ -293,7 +294,6 @@ namespace InputBindings {
 						// agree.
 						device.Buttons[ deviceObject.ObjectId.InstanceNumber ] = button;
 					}
-					int povSlot = 0;
 					if ( deviceObject.ObjectType == ObjectGuid.PovController ) {
 						PovState pov = new PovState();
 						pov.PovName = deviceObject.Name;
@@ -526,6 +526,10 @@ namespace InputBindings {
 				stopRequested = true;
 				pollThread.Join();
 				stopRequested = false;
+			}
+			foreach (DeviceState device in Devices) {
+				device.DeviceHandle.Unacquire();
+				device.DeviceHandle.Dispose();
 			}
 			Devices.Clear();
 			if ( directInput != null ) {

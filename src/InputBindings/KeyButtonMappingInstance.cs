@@ -44,7 +44,9 @@ namespace InputBindings {
 						// A failed parse leaves Guid.Empty or -1, which IsUnbound treats as no
 						// binding.
 						Guid.TryParse( parts[ 2], out guid );
-						int.TryParse( parts[ 3], out index );
+						if ( !int.TryParse( parts[ 3], out index ) ) {
+							index = -1;
+						}
 						deviceName = parts[ 0].Replace( "VK_COMMA", "," );
 						buttonName = parts[ 1].Replace( "VK_COMMA", "," );
 						deviceGuid = guid;

@@ -90,11 +90,12 @@ namespace SharpDX.DirectInput
         public DeviceObjectId ObjectId { get; internal set; }
     }
 
-    public class Joystick
+    public class Joystick : IDisposable
     {
         private readonly DirectInput directInput;
         private readonly DeviceInstance instance;
         private bool acquired;
+        private bool disposed;
 
         public Joystick(DirectInput directInput, Guid instanceGuid)
         {
@@ -117,7 +118,12 @@ namespace SharpDX.DirectInput
 
         public bool IsDisposed
         {
-            get { return directInput.Disposed; }
+            get { return disposed || directInput.Disposed; }
+        }
+
+        public void Dispose()
+        {
+            disposed = true;
         }
 
         public void Acquire()
