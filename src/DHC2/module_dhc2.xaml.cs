@@ -68,7 +68,7 @@ namespace DHC2
             // Simulator paths are collected here, before the INI is read, so that a later save has
             // targets to patch.
             FSVersion();
-            ReadWriteINI();
+            loadConfiguration();
 
         }
 
@@ -143,25 +143,25 @@ namespace DHC2
             storyboard.Begin();
         }
 
-        private void switchPage(object sender, RoutedEventArgs e)
+        private void switchToStatePage(object sender, RoutedEventArgs e)
         {
             selectPage(SetupPage.State);
             animateContentGridVisibility();
         }
 
-        private void switchPage2(object sender, RoutedEventArgs e)
+        private void switchToLoadPage(object sender, RoutedEventArgs e)
         {
             selectPage(SetupPage.Load);
             animateContentGridVisibility();
         }
 
-        private void switchPage3(object sender, RoutedEventArgs e)
+        private void switchToPanelPage(object sender, RoutedEventArgs e)
         {
             selectPage(SetupPage.Panel);
             animateContentGridVisibility();
         }
 
-        private void switchPage4(object sender, RoutedEventArgs e)
+        private void switchToOptionsPage(object sender, RoutedEventArgs e)
         {
             selectPage(SetupPage.Options);
             animateContentGridVisibility();
@@ -172,7 +172,7 @@ namespace DHC2
         /// the INI file and to Aircraft.cfg. Example: GTN 750 with radar gives "GNS750_WX", and
         /// without radar gives "GTN750".
         /// </summary>
-        private string radiobutton()
+        private string selectedPanelName()
         {
             // IsChecked is bool?, so a null state takes the radar branch, just as true does.
             if (WxCheckBox.IsChecked == false)
@@ -289,17 +289,17 @@ namespace DHC2
             try
             {
                 // The relative path resolves against the process's current directory, so the same
-                // directory must be current when ReadWriteINI runs.
-                var ini = @"Configurations";
-                if (Directory.Exists(ini) == false)
+                // directory must be current when loadConfiguration runs.
+                var folder = @"Configurations";
+                if (Directory.Exists(folder) == false)
                 {
-                    Directory.CreateDirectory(ini);
+                    Directory.CreateDirectory(folder);
                 }
 
 
                 // StreamWriter replaces any existing file. Every key is written again on each
                 // save.
-                using (var outputFile = new StreamWriter(ini + "\\DHC2.ini"))
+                using (var outputFile = new StreamWriter(folder + "\\DHC2.ini"))
                 {
                     if (CargoLoadRadio.IsChecked == true)
                     {
@@ -324,7 +324,7 @@ namespace DHC2
                     }
 
                     // bool?.ToString gives "True" or "False", and an empty value when the state is
-                    // null. This is the exact text ReadWriteINI compares against.
+                    // null. This is the exact text loadConfiguration compares against.
                     outputFile.WriteLine("wxr=" + WxCheckBox.IsChecked);
                     outputFile.WriteLine("two_blade_propeller=" + TwoBladePropCheckBox.IsChecked);
                     outputFile.WriteLine("reds=" + RedsCheckBox.IsChecked);
@@ -344,7 +344,7 @@ namespace DHC2
                     outputFile.WriteLine("stops=" + StopsCheckBox.IsChecked);
                     // panel is written after wxr, and the reader lets panel override the radar
                     // box, so the two always agree after a reload.
-                    outputFile.WriteLine("panel=" + radiobutton());
+                    outputFile.WriteLine("panel=" + selectedPanelName());
                     outputFile.WriteLine("pax_a=" + PaxSeatA.IsChecked);
                     outputFile.WriteLine("pax_b=" + PaxSeatB.IsChecked);
                     outputFile.WriteLine("pax_c=" + PaxSeatC.IsChecked);
@@ -373,110 +373,107 @@ namespace DHC2
         /// anything if the file is missing or cannot be read. Unknown keys and lines without
         /// exactly one '=' are ignored.
         /// </summary>
-        private bool ReadWriteINI()
+        private bool loadConfiguration()
         {
             try
             {
                 var file = @"Configurations\DHC2.ini";
                 var lines = File.ReadAllLines(file);
-                foreach (var chrLine in lines)
+                foreach (var line in lines)
                 {
-                    var lineToText = chrLine.Split('=');
-                    if (2 != lineToText.Length)
+                    var keyValue = line.Split('=');
+                    if (2 != keyValue.Length)
                     {
                         continue;
                     }
 
-                    var keys = lineToText[0];
-
                     // Lines are applied in file order, so a later duplicate key wins.
-                    switch (keys)
+                    switch (keyValue[0])
                     {
                         case "pax_a":
                             // Booleans are stored by bool?.ToString, so only "True" restores a
                             // checked box. "False", an empty value or any other text leaves it
                             // unchecked.
-                            PaxSeatA.IsChecked = lineToText[1] == "True";
+                            PaxSeatA.IsChecked = keyValue[1] == "True";
                             break;
                         case "pax_b":
-                            PaxSeatB.IsChecked = lineToText[1] == "True";
+                            PaxSeatB.IsChecked = keyValue[1] == "True";
                             break;
                         case "pax_c":
-                            PaxSeatC.IsChecked = lineToText[1] == "True";
+                            PaxSeatC.IsChecked = keyValue[1] == "True";
                             break;
                         case "pax_d":
-                            PaxSeatD.IsChecked = lineToText[1] == "True";
+                            PaxSeatD.IsChecked = keyValue[1] == "True";
                             break;
                         case "pax_e":
-                            PaxSeatE.IsChecked = lineToText[1] == "True";
+                            PaxSeatE.IsChecked = keyValue[1] == "True";
                             break;
 
                         case "cargo_a":
-                            CargoA.IsChecked = lineToText[1] == "True";
+                            CargoA.IsChecked = keyValue[1] == "True";
                             break;
                         case "cargo_b":
-                            CargoB.IsChecked = lineToText[1] == "True";
+                            CargoB.IsChecked = keyValue[1] == "True";
                             break;
                         case "cargo_c":
-                            CargoC.IsChecked = lineToText[1] == "True";
+                            CargoC.IsChecked = keyValue[1] == "True";
                             break;
                         case "cargo_d":
-                            CargoD.IsChecked = lineToText[1] == "True";
+                            CargoD.IsChecked = keyValue[1] == "True";
                             break;
 
                         case "load_type":
                             // Any value other than "cargo", including an empty one, falls back to
                             // passengers.
-                            if (lineToText[1] == "cargo")
+                            if (keyValue[1] == "cargo")
                                 CargoLoadRadio.IsChecked = true;
                             else
                                 PaxLoadRadio.IsChecked = true;
                             break;
 
                         case "default_state":
-                            if (lineToText[1] == "ready_to_start")
+                            if (keyValue[1] == "ready_to_start")
                                 ReadyToStartRadio.IsChecked = true;
-                            else if (lineToText[1] == "cold_and_dark")
+                            else if (keyValue[1] == "cold_and_dark")
                                 ColdAndDarkRadio.IsChecked = true;
                             else
                                 ReadyToFlyRadio.IsChecked = true;
                             break;
 
                         case "wxr":
-                            WxCheckBox.IsChecked = lineToText[1] == "True";
+                            WxCheckBox.IsChecked = keyValue[1] == "True";
                             break;
 
                         case "two_blade_propeller":
-                            TwoBladePropCheckBox.IsChecked = lineToText[1] == "True";
+                            TwoBladePropCheckBox.IsChecked = keyValue[1] == "True";
                             break;
 
                         case "reds":
-                            RedsCheckBox.IsChecked = lineToText[1] == "True";
+                            RedsCheckBox.IsChecked = keyValue[1] == "True";
                             break;
 
                         case "prop_cover":
-                            if (lineToText[1] == "none")
+                            if (keyValue[1] == "none")
                                 PropCoverNoneRadio.IsChecked = true;
-                            else if (lineToText[1] == "rounded")
+                            else if (keyValue[1] == "rounded")
                                 PropCoverRoundedRadio.IsChecked = true;
                             else
                                 PropCoverPointyRadio.IsChecked = true;
                             break;
                         case "cold_cover":
-                            ColdCoverCheckBox.IsChecked = lineToText[1] == "True";
+                            ColdCoverCheckBox.IsChecked = keyValue[1] == "True";
                             break;
                         case "winter_muffler":
-                            WinterMufflerCheckBox.IsChecked = lineToText[1] == "True";
+                            WinterMufflerCheckBox.IsChecked = keyValue[1] == "True";
                             break;
                         case "stops":
-                            StopsCheckBox.IsChecked = lineToText[1] == "True";
+                            StopsCheckBox.IsChecked = keyValue[1] == "True";
                             break;
                         // The panel line also sets the weather radar box. Because
                         // saveConfiguration writes panel after wxr, the panel value decides the
                         // radar state on load.
                         case "panel":
-                            radiobutton();
-                            switch (lineToText[1])
+                            switch (keyValue[1])
                             {
                                 case "mv530_430":
                                     Mv530Radio.IsChecked = true;
@@ -741,9 +738,9 @@ namespace DHC2
         /// missing and defaultValue when only the value is missing. A stored value of a different
         /// type makes the cast throw, and every caller catches that.
         /// </summary>
-        public static T GetValue<T>(string registryKeyPath, string value, T defaultValue = default(T))
+        public static T GetValue<T>(string registryKeyPath, string valueName, T defaultValue = default(T))
         {
-            return (T)Registry.GetValue(registryKeyPath, value, defaultValue);
+            return (T)Registry.GetValue(registryKeyPath, valueName, defaultValue);
         }
 
         /// <summary>
@@ -798,22 +795,22 @@ namespace DHC2
             // Check for the Steam Edition install
             try
             {
-                string MSFS2024path = null;
+                string steamEditionPath = null;
                 // With co-existence on, the Steam Edition's own AppPath is used. With the flag
                 // present but not 1, the Steam install lives under the plain Flight Simulator key.
                 if (isSteamEdition)
                 {
-                    MSFS2024path = GetValue<string>(@"HKEY_CURRENT_USER\Software\Microsoft\Microsoft Games\Flight Simulator - Steam Edition\10.0", "AppPath", null);
+                    steamEditionPath = GetValue<string>(@"HKEY_CURRENT_USER\Software\Microsoft\Microsoft Games\Flight Simulator - Steam Edition\10.0", "AppPath", null);
                 }
                 else if (hasRegistryKey)
                 {
-                    MSFS2024path = GetValue<string>(@"HKEY_CURRENT_USER\Software\Microsoft\Microsoft Games\Flight Simulator\10.0", "AppPath", null);
+                    steamEditionPath = GetValue<string>(@"HKEY_CURRENT_USER\Software\Microsoft\Microsoft Games\Flight Simulator\10.0", "AppPath", null);
                 }
 
-                if (MSFS2024path != null)
+                if (steamEditionPath != null)
                 {
-                    MSFS2024path = MSFS2024path.Replace("\0", "");
-                    path_to_sim.Add(MSFS2024path);
+                    steamEditionPath = steamEditionPath.Replace("\0", "");
+                    path_to_sim.Add(steamEditionPath);
                 }
             }
             catch (Exception)
@@ -890,14 +887,14 @@ namespace DHC2
         /// </summary>
         public bool readwrite_aircraftcfg()
         {
-            // wherepath is the index of the current line in lines, so a matched key can be
+            // lineIndex is the index of the current line in lines, so a matched key can be
             // replaced in place.
-            var wherepath = 0;
+            var lineIndex = 0;
             foreach (var path in path_to_sim)
             {
                 try
                 {
-                    var installfolder = new[]
+                    var variantFolders = new[]
                     {
                         "SimObjects\\Airplanes\\DHC-2 Beaver Pelleno\\",
                         "SimObjects\\Airplanes\\DHC-2 Beaver Pelleno Tundra\\",
@@ -910,51 +907,50 @@ namespace DHC2
                         "SimObjects\\Airplanes\\DHC-2 Beaver Pelleno Straight Floats STOL\\",
                         "SimObjects\\Airplanes\\DHC-2 Beaver Pelleno Tundra STOL\\"
                     };
-                    foreach (var aircraft in installfolder)
+                    foreach (var aircraft in variantFolders)
                     {
                         // Reset for each variant, because every Aircraft.cfg is indexed from its
                         // own first line.
-                        wherepath = 0;
-                        var path2 = Path.Combine(path, aircraft);
-                        var file = path2 + @"Aircraft.cfg";
+                        lineIndex = 0;
+                        var variantFolder = Path.Combine(path, aircraft);
+                        var file = variantFolder + @"Aircraft.cfg";
                         // A variant folder that is not installed is skipped, and the remaining
                         // variants of this install are still patched.
-                        if (Directory.Exists(path2))
+                        if (Directory.Exists(variantFolder))
                         {
                             var lines = File.ReadAllLines(file);
                             // The backup is taken from the unmodified lines before any key is
                             // rewritten. It is overwritten on every save, so it always holds the
                             // contents from just before the most recent save.
-                            File.WriteAllLines(path2 + @"Aircraft_backup.cfg", lines);
-                            foreach (var chrLine in lines)
+                            File.WriteAllLines(variantFolder + @"Aircraft_backup.cfg", lines);
+                            foreach (var line in lines)
                             {
                                 // Only lines with exactly one '=' count as key lines. Section
                                 // headers, comments, blank lines and values that contain '=' fall
                                 // through unchanged.
-                                var lineToText = chrLine.Split('=');
-                                if (2 != lineToText.Length)
+                                var keyValue = line.Split('=');
+                                if (2 != keyValue.Length)
                                 {
                                     // The index still advances on skipped lines so that it stays
                                     // aligned with lines.
-                                    wherepath = wherepath + 1;
+                                    lineIndex = lineIndex + 1;
                                     continue;
                                 }
 
                                 // Keys are matched exactly, so a key with surrounding spaces or
                                 // different case is left as it is.
-                                var keys = lineToText[0];
-                                switch (keys)
+                                switch (keyValue[0])
                                 {
                                     case "sound":
                                         if (TwoBladePropCheckBox.IsChecked == true)
                                         {
                                             // The two-blade propeller selects sound=1. Otherwise
                                             // the value is left empty.
-                                            lines[wherepath] = "sound=1";
+                                            lines[lineIndex] = "sound=1";
                                         }
                                         else
                                         {
-                                            lines[wherepath] = "sound=";
+                                            lines[lineIndex] = "sound=";
                                         }
 
                                         break;
@@ -962,7 +958,7 @@ namespace DHC2
                                         // Uses the same panel name as the INI file, and an empty
                                         // string when the single panel is chosen without weather
                                         // radar.
-                                        lines[wherepath] = "panel=" + radiobutton();
+                                        lines[lineIndex] = "panel=" + selectedPanelName();
                                
                                         break;
                                     case "model":
@@ -970,17 +966,17 @@ namespace DHC2
                                         {
                                             // Cargo load selects model=1. Passenger load leaves
                                             // the value empty.
-                                            lines[wherepath] = "model=1";
+                                            lines[lineIndex] = "model=1";
                                         }
                                         else
                                         {
-                                            lines[wherepath] = "model=";
+                                            lines[lineIndex] = "model=";
                                         }
 
                                         break;
                                 }
 
-                                wherepath = wherepath + 1;
+                                lineIndex = lineIndex + 1;
                             }
 
                             // The file is rewritten in full from the possibly edited array.
