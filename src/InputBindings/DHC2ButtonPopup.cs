@@ -6,23 +6,23 @@ namespace InputBindings
 {
     internal class Binding
     {
-        private BindingKind ctype = 0;
+        private BindingKind ctype = BindingKind.None;
 
+        private string deviceText = "";
         private string buttonText = "";
-        private string buttontext2 = "";
-        private string buttontext3 = "";
+        private string secondaryButtonText = "";
 
-        private string pOVText = "";
+        private string povText = "";
 
         private Guid inputDeviceGuid = Guid.Empty;
 
         private int button = -1;
 
-        private int button2 = -1;
+        private int secondaryButton = -1;
 
-        private int pOV = -1;
+        private int pov = -1;
 
-        private int pOVDegree = -1;
+        private int povDegree = -1;
 
         public bool isInverted = false;
 
@@ -56,8 +56,6 @@ namespace InputBindings
             // An empty string leaves the binding reset with kind None.
             if (inputKey == "") { return; }
 
-            inputKey.ToLower();
-
             ctype = BindingKind.Keyboard;
             foreach (string keyPart in inputKey.Split('+'))
             {
@@ -65,22 +63,22 @@ namespace InputBindings
             }
         }
 
-        public void Deserialize(string c)
+        public void Deserialize(string binding)
         {
             Reset();
 
-            if (c == "") { return; }
+            if (binding == "") { return; }
 
-            string cc = c.ToLower();
+            string lower = binding.ToLower();
 
-            if (cc.StartsWith("button:", StringComparison.CurrentCultureIgnoreCase))
+            if (lower.StartsWith("button:", StringComparison.CurrentCultureIgnoreCase))
             {
                 ctype = BindingKind.Joystick;
 
                 // The 7 skips "button:". Expect exactly four fields: label, button label, device
                 // GUID and button index. Any other count leaves the reset values but still sets
                 // the kind to Joystick.
-                string[] info = c.Substring(7).Split(',');
+                string[] info = binding.Substring(7).Split(',');
 
                 if (info.Length == 4)
                 {
@@ -94,8 +92,8 @@ namespace InputBindings
 
                         if (!int.TryParse(info[3], out newButton)) { newButton = -1; }
 
-                        buttonText = info[0].Replace("VK_COMMA", ",");
-                        buttontext2 = info[1].Replace("VK_COMMA", ",");
+                        deviceText = info[0].Replace("VK_COMMA", ",");
+                        buttonText = info[1].Replace("VK_COMMA", ",");
                         inputDeviceGuid = guid;
                         button = newButton;
                     }
@@ -105,33 +103,31 @@ namespace InputBindings
                 }
             }
 
-            if (cc.StartsWith("pov:", StringComparison.CurrentCultureIgnoreCase))
+            if (lower.StartsWith("pov:", StringComparison.CurrentCultureIgnoreCase))
             {
                 ctype = BindingKind.Joystick;
 
                 // The 4 skips "pov:". Expect five fields: label, direction label, device GUID, hat
                 // index and direction in degrees.
-                string[] info = c.Substring(4).Split(',');
+                string[] info = binding.Substring(4).Split(',');
 
                 if (info.Length == 5)
                 {
                     Guid guid = Guid.Empty;
-                    int newPOV = -1;
+                    int newPov = -1;
                     try
                     {
                         Guid.TryParse(info[2], out guid);
 
-                        if (!int.TryParse(info[3], out newPOV)) { newPOV = -1; }
+                        if (!int.TryParse(info[3], out newPov)) { newPov = -1; }
 
-                        buttonText = info[0].Replace("VK_COMMA", ",");
-                        pOVText = info[1].Replace("VK_COMMA", ",");
+                        deviceText = info[0].Replace("VK_COMMA", ",");
+                        povText = info[1].Replace("VK_COMMA", ",");
                         inputDeviceGuid = guid;
-                        pOV = newPOV;
+                        pov = newPov;
 
-                        int pOVDeg = 0;
                         // A direction that fails to parse becomes 0, not the -1 set by Reset.
-                        int.TryParse(info[4], out pOVDeg);
-                        pOVDegree = pOVDeg;
+                        int.TryParse(info[4], out povDegree);
                     }
                     catch
                     {
@@ -142,11 +138,11 @@ namespace InputBindings
                 // with "key:".
                 return;
             }
-            else if (cc.StartsWith("key:", StringComparison.CurrentCultureIgnoreCase))
+            else if (lower.StartsWith("key:", StringComparison.CurrentCultureIgnoreCase))
             {
                 ctype = BindingKind.Keyboard;
 
-                foreach (string keyPart in c.Substring(4).Split('+'))
+                foreach (string keyPart in binding.Substring(4).Split('+'))
                 {
                     if (JoystickMonitor.KeyByName.ContainsKey(keyPart))
                     {
@@ -170,16 +166,16 @@ namespace InputBindings
                 }
                 else if (ctype == BindingKind.Joystick)
                 {
-                    if (buttontext2 != "" && button != -1)
+                    if (buttonText != "" && button != -1)
                     {
                         // Commas inside the labels become "VK_COMMA" so that Deserialize's
-                        // Split(',') still finds four fields. For example, the label "Stick, left"
+                        // Split(',') still finds four info. For example, the label "Stick, left"
                         // is written as "Stick VK_COMMA left" and restored when read back.
-                        return "button:" + buttonText.Replace(",", "VK_COMMA") + "," + buttontext2.Replace(",", "VK_COMMA") + "," + inputDeviceGuid.ToString("B") + "," + button.ToString();
+                        return "button:" + deviceText.Replace(",", "VK_COMMA") + "," + buttonText.Replace(",", "VK_COMMA") + "," + inputDeviceGuid.ToString("B") + "," + button.ToString();
                     }
-                    else if (pOVText != "" && pOV != -1)
+                    else if (povText != "" && pov != -1)
                     {
-                        return "pov:" + buttonText.Replace(",", "VK_COMMA") + "," + pOVText.Replace(",", "VK_COMMA") + "," + inputDeviceGuid.ToString("B") + "," + pOV.ToString() + "," + pOVDegree.ToString();
+                        return "pov:" + deviceText.Replace(",", "VK_COMMA") + "," + povText.Replace(",", "VK_COMMA") + "," + inputDeviceGuid.ToString("B") + "," + pov.ToString() + "," + povDegree.ToString();
                     }
                 }
             }
@@ -200,13 +196,13 @@ namespace InputBindings
                 }
                 else if (ctype == BindingKind.Joystick)
                 {
-                    if (buttontext2 != "" && button != -1)
+                    if (buttonText != "" && button != -1)
                     {
-                        return "button:" + buttonText.Replace(",", "VK_COMMA") + "," + buttontext2.Replace(",", "VK_COMMA") + "," + inputDeviceGuid.ToString("B") + "," + button.ToString();
+                        return "button:" + deviceText.Replace(",", "VK_COMMA") + "," + buttonText.Replace(",", "VK_COMMA") + "," + inputDeviceGuid.ToString("B") + "," + button.ToString();
                     }
-                    else if (pOVText != "" && pOV != -1)
+                    else if (povText != "" && pov != -1)
                     {
-                        return "pov:" + buttonText.Replace(",", "VK_COMMA") + "," + pOVText.Replace(",", "VK_COMMA") + "," + inputDeviceGuid.ToString("B") + "," + pOV.ToString() + "," + pOVDegree.ToString();
+                        return "pov:" + deviceText.Replace(",", "VK_COMMA") + "," + povText.Replace(",", "VK_COMMA") + "," + inputDeviceGuid.ToString("B") + "," + pov.ToString() + "," + povDegree.ToString();
                     }
                 }
             }
@@ -228,16 +224,16 @@ namespace InputBindings
                     // checked again here.
                     if (!IsMapped()) { return "UNMAPPED"; }
 
-                    if (buttontext2 != "" && button != -1)
+                    if (buttonText != "" && button != -1)
                     {
                         if (!hasSecondary)
-                            return buttonText + ", " + buttontext2;
+                            return deviceText + ", " + buttonText;
                         else
-                            return buttonText + ", " + buttontext2 + "|" + buttontext3;
+                            return deviceText + ", " + buttonText + "|" + secondaryButtonText;
                     }
-                    else if (pOVText != "" && pOV != -1)
+                    else if (povText != "" && pov != -1)
                     {
-                        return buttonText + ", " + pOVText + ":" + pOVDegree.ToString();
+                        return deviceText + ", " + povText + ":" + povDegree.ToString();
                     }
                 }
             }
@@ -250,18 +246,18 @@ namespace InputBindings
             // The kind is set back to None last, after every field is cleared.
             currentKeys.Clear();
             inputDeviceGuid = Guid.Empty;
+            deviceText = "";
             buttonText = "";
-            buttontext2 = "";
             button = -1;
-            buttontext3 = "";
-            button2 = -1;
+            secondaryButtonText = "";
+            secondaryButton = -1;
             isLocked = false;
             isRepeating = false;
             isInverted = false;
             isToggled = false;
-            pOV = -1;
-            pOVText = "";
-            pOVDegree = -1;
+            pov = -1;
+            povText = "";
+            povDegree = -1;
             isHeld = false;
             hasSecondary = false;
             ctype = BindingKind.None;
@@ -271,23 +267,23 @@ namespace InputBindings
         /// The kind and the held keys are not copied, so a keyboard binding copied this way keeps
         /// its own keys and kind.
         /// </summary>
-        public void CopyFrom(Binding otherPre)
+        public void CopyFrom(Binding other)
         {
-            buttonText = otherPre.buttonText;
-            buttontext2 = otherPre.buttontext2;
-            buttontext3 = otherPre.buttontext3;
-            pOVText = otherPre.pOVText;
-            inputDeviceGuid = otherPre.inputDeviceGuid;
-            button = otherPre.button;
-            button2 = otherPre.button2;
-            pOV = otherPre.pOV;
-            pOVDegree = otherPre.pOVDegree;
-            isInverted = otherPre.isInverted;
-            isLocked = otherPre.isLocked;
-            isRepeating = otherPre.isRepeating;
-            isToggled = otherPre.isToggled;
-            isHeld = otherPre.isHeld;
-            hasSecondary = otherPre.hasSecondary;
+            deviceText = other.deviceText;
+            buttonText = other.buttonText;
+            secondaryButtonText = other.secondaryButtonText;
+            povText = other.povText;
+            inputDeviceGuid = other.inputDeviceGuid;
+            button = other.button;
+            secondaryButton = other.secondaryButton;
+            pov = other.pov;
+            povDegree = other.povDegree;
+            isInverted = other.isInverted;
+            isLocked = other.isLocked;
+            isRepeating = other.isRepeating;
+            isToggled = other.isToggled;
+            isHeld = other.isHeld;
+            hasSecondary = other.hasSecondary;
         }
 
         /// <summary>
@@ -303,7 +299,7 @@ namespace InputBindings
             }
             else
             {
-                if ((button == -1 && pOV == -1) || (button2 == -1 && hasSecondary))
+                if ((button == -1 && pov == -1) || (secondaryButton == -1 && hasSecondary))
                 {
                     return true;
                 }
@@ -318,19 +314,19 @@ namespace InputBindings
 
         public int GetSecondaryIndex()
         {
-            return button2;
+            return secondaryButton;
         }
 
         public int GetPovIndex()
         {
-            return pOV;
+            return pov;
         }
 
         public uint GetPovDirection()
         {
             // An unset direction of -1 cast to uint becomes 4294967295, so callers must check
             // GetPovIndex() first.
-            return (uint)pOVDegree;
+            return (uint)povDegree;
         }
 
         public Guid GetDeviceGuid()
@@ -338,42 +334,42 @@ namespace InputBindings
             return inputDeviceGuid;
         }
 
-        public bool TryAssign(Guid newInputDeviceGuid, int newButton, int newPOV, string newButtonText, string newButton2Text, int newPOVDegree)
+        public bool TryAssign(Guid newInputDeviceGuid, int newButton, int newPov, string newDeviceText, string newButtonText, int newPovDegree)
         {
             if (NeedsMapping())
             {
                 // A new assignment is taken only while mapping is still needed and something
                 // differs from the current device, button or hat.
-                if ((inputDeviceGuid != newInputDeviceGuid) || (button != newButton || (button2 != newButton && hasSecondary) || (pOV != newPOV)))
+                if ((inputDeviceGuid != newInputDeviceGuid) || (button != newButton || (secondaryButton != newButton && hasSecondary) || (pov != newPov)))
                 {
                     inputDeviceGuid = newInputDeviceGuid;
-                    buttonText = newButtonText;
+                    deviceText = newDeviceText;
                     if (newButton != -1)
                     {
                         // If a secondary is already set, the pair starts over and the new press
                         // becomes the primary.
-                        if(button2 != -1) { button = -1; }
+                        if(secondaryButton != -1) { button = -1; }
                         // A second press fills the secondary only when hasSecondary is set and a
                         // primary already exists.
-                        if (button2 == -1 && hasSecondary && button != -1)
+                        if (secondaryButton == -1 && hasSecondary && button != -1)
                         {
-                            button2 = newButton;
-                            buttontext3 = newButton2Text;
+                            secondaryButton = newButton;
+                            secondaryButtonText = newButtonText;
                         }
                         // A first press, or a restart, sets the primary and clears any secondary.
                         if (button == -1)
                         {
                             button = newButton;
-                            buttontext2 = newButton2Text;
-                            button2 = -1;
-                            buttontext3 = "";
+                            buttonText = newButtonText;
+                            secondaryButton = -1;
+                            secondaryButtonText = "";
                         }
                     }
-                    else if (newPOV != -1)
+                    else if (newPov != -1)
                     {
-                        pOV = newPOV;
-                        pOVText = newButton2Text;
-                        pOVDegree = newPOVDegree;
+                        pov = newPov;
+                        povText = newButtonText;
+                        povDegree = newPovDegree;
                     }
                     ctype = BindingKind.Joystick;
 
@@ -390,7 +386,7 @@ namespace InputBindings
         {
             if (inputDeviceGuid != Guid.Empty)
             {
-                if (button != -1 || pOV != -1)
+                if (button != -1 || pov != -1)
                 {
                     return true;
                 }
@@ -398,7 +394,7 @@ namespace InputBindings
             return false;
         }
 
-        public void CopyKeyStatesFrom(Binding updatedPreModifier)
+        public void CopyKeyStatesFrom(Binding other)
         {
             // The keys are copied to a list first, because changing the dictionary while
             // enumerating it directly would throw.
@@ -406,11 +402,11 @@ namespace InputBindings
             {
                 // The indexer throws KeyNotFoundException if the other binding lacks any key held
                 // here.
-                currentKeys[k] = updatedPreModifier.currentKeys[k];
+                currentKeys[k] = other.currentKeys[k];
             }
         }
 
-        private bool IsModifier()
+        private bool CanPressKey()
         {
             if (ctype == BindingKind.Joystick)
             {
@@ -453,17 +449,17 @@ namespace InputBindings
                 return "";
             }
 
-            string newKey = "";
+            string text = "";
 
             // Keys are joined in dictionary enumeration order with "+". For example, Ctrl then A
             // gives the names of both joined by "+".
             foreach (KeyValuePair<Key, bool> k in currentKeys)
             {
-                if (newKey != "") { newKey += "+"; }
-                newKey += JoystickMonitor.KeyNames[k.Key];
+                if (text != "") { text += "+"; }
+                text += JoystickMonitor.KeyNames[k.Key];
             }
 
-            return newKey;
+            return text;
         }
 
         private string KeyAsDisplayText()
@@ -482,7 +478,7 @@ namespace InputBindings
         {
             // Only keys with a name in JoystickMonitor.KeyNames can be stored, so KeyAsText can
             // always look them up. A key already held is refused, so duplicates are never stored.
-            if (JoystickMonitor.KeyNames.ContainsKey(k) && IsModifier())
+            if (JoystickMonitor.KeyNames.ContainsKey(k) && CanPressKey())
             {
                 if (!currentKeys.ContainsKey(k))
                 {
@@ -508,8 +504,8 @@ namespace InputBindings
 
         private string axisText = "";
         private Guid inputDeviceGuid = Guid.Empty;
-        private string devices = "";
-        private string avPath = "";
+        private string deviceText = "";
+        private string axisPath = "";
 
         public AxisBinding()
         {
@@ -522,7 +518,7 @@ namespace InputBindings
             {
                 // A leading "^" on the axis path marks reversal. For example, "axis:Stick,X
                 // Axis,{guid},^XAxis" is read back as path "XAxis" with isReversed true.
-                return "axis:" + devices.Replace(",", "VK_COMMA") + "," + axisText.Replace(",", "VK_COMMA") + "," + inputDeviceGuid.ToString("B") + "," + (isReversed ? "^" : "") + avPath;
+                return "axis:" + deviceText.Replace(",", "VK_COMMA") + "," + axisText.Replace(",", "VK_COMMA") + "," + inputDeviceGuid.ToString("B") + "," + (isReversed ? "^" : "") + axisPath;
             }
             return "";
         }
@@ -531,7 +527,7 @@ namespace InputBindings
         {
             if (IsAssigned())
             {
-                return devices + ", " + axisText + (isReversed ? " (Reverse)" : "");
+                return deviceText + ", " + axisText + (isReversed ? " (Reverse)" : "");
             }
             return "";
         }
@@ -541,19 +537,19 @@ namespace InputBindings
         /// </summary>
         public short GetAxisIndex()
         {
-            short idxOfAxis = 0;
-            switch (avPath)
+            short axisIndex = 0;
+            switch (axisPath)
             {
-                case "RxAxis": idxOfAxis = 1; break;
-                case "RyAxis": idxOfAxis = 2; break;
-                case "RzAxis": idxOfAxis = 3; break;
-                case "XAxis": idxOfAxis = 4; break;
-                case "YAxis": idxOfAxis = 5; break;
-                case "ZAxis": idxOfAxis = 6; break;
-                case "slider": idxOfAxis = 7; break;
+                case "RxAxis": axisIndex = 1; break;
+                case "RyAxis": axisIndex = 2; break;
+                case "RzAxis": axisIndex = 3; break;
+                case "XAxis": axisIndex = 4; break;
+                case "YAxis": axisIndex = 5; break;
+                case "ZAxis": axisIndex = 6; break;
+                case "slider": axisIndex = 7; break;
             }
 
-            return idxOfAxis;
+            return axisIndex;
         }
 
         public bool IsReversed()
@@ -568,20 +564,20 @@ namespace InputBindings
 
         public string GetAxisType()
         {
-            return avPath;
+            return axisPath;
         }
 
-        public void Deserialize(string c)
+        public void Deserialize(string binding)
         {
             Reset();
 
-            if (c == "") { return; }
+            if (binding == "") { return; }
 
-            if (c.StartsWith("axis:", StringComparison.CurrentCultureIgnoreCase))
+            if (binding.StartsWith("axis:", StringComparison.CurrentCultureIgnoreCase))
             {
                 // The 5 skips "axis:". Expect four fields: device label, axis label, device GUID
                 // and the axis path, possibly prefixed with "^".
-                string[] info = c.Substring(5).Split(',');
+                string[] info = binding.Substring(5).Split(',');
 
                 if (info.Length == 4)
                 {
@@ -589,19 +585,18 @@ namespace InputBindings
                     try
                     {
                         Guid.TryParse(info[2], out guid);
-                        devices = info[0].Replace("VK_COMMA", ",");
+                        deviceText = info[0].Replace("VK_COMMA", ",");
                         axisText = info[1].Replace("VK_COMMA", ",");
                         inputDeviceGuid = guid;
 
                         if (info[3].StartsWith("^", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            string newPath = info[3].Substring(1);
-                            avPath = newPath;
+                            axisPath = info[3].Substring(1);
                             isReversed = true;
                         }
                         else
                         {
-                            avPath = info[3];
+                            axisPath = info[3];
                             isReversed = false;
                         }
                     }
@@ -614,16 +609,16 @@ namespace InputBindings
 
         public void Reset()
         {
-            devices = "";
+            deviceText = "";
             isReversed = false;
-            avPath = "";
+            axisPath = "";
             axisText = "";
             inputDeviceGuid = Guid.Empty;
         }
 
         public bool IsIncomplete()
         {
-            if (devices == "" || axisText == "" || avPath == "")
+            if (deviceText == "" || axisText == "" || axisPath == "")
             {
                 return true;
             }
@@ -634,7 +629,7 @@ namespace InputBindings
         {
             // Labels are not needed here. The device GUID and the path alone decide whether the
             // axis is written out or described.
-            if (inputDeviceGuid == Guid.Empty || avPath == "")
+            if (inputDeviceGuid == Guid.Empty || axisPath == "")
             {
                 return false;
             }
@@ -642,28 +637,28 @@ namespace InputBindings
             return true;
         }
 
-        public bool TryAssign(Guid newInputDeviceGuid, string newAVPath, string newButtonText, string newDeviceText)
+        public bool TryAssign(Guid newInputDeviceGuid, string newAxisPath, string newDeviceText, string newAxisText)
         {
             // New values are taken only while a label or the path is empty. A complete binding
             // must be Reset before it can be reassigned.
             if (IsIncomplete())
             {
                 inputDeviceGuid = newInputDeviceGuid;
-                avPath = newAVPath;
-                devices = newButtonText;
-                axisText = newDeviceText;
+                axisPath = newAxisPath;
+                deviceText = newDeviceText;
+                axisText = newAxisText;
                 return true;
             }
             return false;
         }
 
-        public void CopyFrom(AxisBinding pre)
+        public void CopyFrom(AxisBinding other)
         {
-            isReversed = pre.isReversed;
-            devices = pre.devices;
-            inputDeviceGuid = pre.inputDeviceGuid;
-            axisText = pre.axisText;
-            avPath = pre.avPath;
+            isReversed = other.isReversed;
+            deviceText = other.deviceText;
+            inputDeviceGuid = other.inputDeviceGuid;
+            axisText = other.axisText;
+            axisPath = other.axisPath;
         }
     }
 }
