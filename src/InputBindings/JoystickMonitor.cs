@@ -103,7 +103,6 @@ namespace InputBindings {
 			KeyNames[Key.Oem2] = "VK_SLASH";
 			KeyNames[Key.OemMinus] = "VK_MINUS";
 			KeyNames[Key.Scroll] = "Scroll_Lock";
-			KeyNames[Key.Return] = "Enter";
 			KeyNames[Key.Escape] = "Esc";
 			KeyNames[Key.F1] = "F1";
 			KeyNames[Key.F2] = "F2";

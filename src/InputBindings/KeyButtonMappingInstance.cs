@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System;
 
 namespace InputBindings {
-	[Obsolete( "This has been replaced by KeyButtonMappingInstance2 to allow support for the POV switch." )]
+	[Obsolete( "This has been replaced by Binding to allow support for the POV switch." )]
 	internal class KeyButtonMappingInstance {
 		private MappingType mappingType;
 		private string deviceName;
