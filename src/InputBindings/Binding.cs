@@ -169,7 +169,7 @@ namespace InputBindings
                     if (buttonText != "" && button != -1)
                     {
                         // Commas inside the labels become "VK_COMMA" so that Deserialize's
-                        // Split(',') still finds four info. For example, the label "Stick, left"
+                        // Split(',') still finds four fields. For example, the label "Stick, left"
                         // is written as "Stick VK_COMMA left" and restored when read back.
                         return "button:" + deviceText.Replace(",", "VK_COMMA") + "," + buttonText.Replace(",", "VK_COMMA") + "," + inputDeviceGuid.ToString("B") + "," + button.ToString();
                     }
